@@ -100,10 +100,15 @@ namespace PdfStudioLauncher
                 request.Method = "HEAD";
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    // GetResponse throws on error statuses and on timeouts, so those cases return
-                    // false through the catch below.
+                    // GetResponse throws on error statuses and on timeouts: the catch below returns
+                    // true for a 404 and false for the rest.
                     return response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.NotFound;
                 }
+            }
+            catch (WebException ex)
+            {
+                HttpWebResponse errorResponse = ex.Response as HttpWebResponse;
+                return errorResponse != null && errorResponse.StatusCode == HttpStatusCode.NotFound;
             }
             catch
             {

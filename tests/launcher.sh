@@ -40,6 +40,13 @@ check "browser: Edge in app mode, not Chrome nor the default browser" \
 rm -f "$work"/C:*
 stop_server
 
+node -e 'require("http").createServer((q, s) => { s.statusCode = 404; s.end(); }).listen(5185)' & pid=$!
+for i in $(seq 50); do curl -s http://127.0.0.1:5185/ >/dev/null && break; sleep 0.1; done
+launch "$root/stubs:$PATH"
+check "server answering 404: reused, no second server" \
+  'opened "xdg-open http://localhost:5185/" && sleep 0.5 && ! grep -q EADDRINUSE "$work/err"'
+kill $pid; wait $pid 2>/dev/null
+
 launch "$bare:/usr/bin:/bin"
 check "no node.exe: exits 0 and opens the default browser" \
   '[ "$(cat $work/rc)" = 0 ] && opened "xdg-open http://localhost:5185/"'
