@@ -18,10 +18,6 @@ opened() { # waits for the browser stand-in to have written $1
 check() {
   if eval "$2"; then pass=$((pass+1)); echo "ok: $1"; else fail=$((fail+1)); echo "FAIL: $1"; cat "$work/out" "$work/err"; fi
 }
-stop_server() {
-  kill $(fuser 5185/tcp 2>/dev/null) 2>/dev/null
-  while fuser 5185/tcp >/dev/null 2>&1; do sleep 0.1; done
-}
 
 launch "$root/stubs:$PATH"
 check "server down: started, then default browser shows its page" \
@@ -38,7 +34,8 @@ launch "$root/stubs:$PATH"
 check "browser: Edge in app mode, not Chrome nor the default browser" \
   'opened "msedge.exe --app=http://localhost:5185/" && sleep 0.5 && ! grep -qE "chrome.exe|xdg-open" "$work/out"'
 rm -f "$work"/C:*
-stop_server
+kill $(fuser 5185/tcp 2>/dev/null) 2>/dev/null # the server that the first test started
+while fuser 5185/tcp >/dev/null 2>&1; do sleep 0.1; done
 
 node -e 'require("http").createServer((q, s) => { s.statusCode = 404; s.end(); }).listen(5185)' & pid=$!
 for i in $(seq 50); do curl -s http://127.0.0.1:5185/ >/dev/null && break; sleep 0.1; done
